@@ -40,6 +40,16 @@ public class USBDevicesServer
     // 设备状态变化事件
     public event OnDevicesChangedDelegate? OnDevicesChanged;
 
+    public delegate void OnCheckedDelegate();
+    public delegate void OnReadDelegate(USBDevice device, ReadData data);
+    public delegate void OnDeviceConnectedDelegate(USBDevice device);
+    public delegate void OnDeviceDisconnectedDelegate(USBDevice device);
+    public delegate void OnDevicesChangedDelegate(
+        List<USBDevice> connectedDevices,
+        List<USBDevice> disconnectedDevices,
+        List<USBDevice> currentConnectedDevices
+    );
+
     public USBDevicesServer(USBDevicesServerOptions options)
     {
         _devices = new ConcurrentDictionary<string, USBDevice>();
@@ -260,11 +270,9 @@ public class USBDevicesServer
                 }
                 else if (OnDevicesChanged != null)
                 {
-                    // The event gets the live lists themselves. A handler that keeps them will see
-                    // them cleared on the next pass.
                     OnDevicesChanged?.Invoke(
-                        connected,
-                            disconnected,
+                        connected.ToList(),
+                            disconnected.ToList(),
                             _devices.Values.ToList()
                         );
                 }

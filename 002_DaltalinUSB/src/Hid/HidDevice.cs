@@ -16,7 +16,16 @@ internal class HidDevice
     public HidDevice(HidDeviceInfoStruct infoStruct)
     {
         Path = Marshal.PtrToStringAnsi(infoStruct.path);
-        _SetStrings(in infoStruct);
+        if (OperatingSystem.IsLinux())
+            _SetStringsLinux(in infoStruct);
+        else
+            _SetStrings(in infoStruct);
+    }
+
+    // Opens the device by its path, so that Read and Write reach it.
+    public void Open()
+    {
+        _handle = HidApiNative.hid_open_path(Path);
     }
 
     // Windows平台设置字符串的方法
