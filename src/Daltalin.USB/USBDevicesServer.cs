@@ -121,39 +121,31 @@ public class USBDevicesServer
                 return;
             }
 
-            USBDevice device;
-
             if (_options.ReadCallback != null)
             {
                 // A snapshot is taken so that boards added or removed during the awaits do not
                 // disturb the enumeration.
                 var devices = _devices.Values.ToList();
-                foreach (var d in devices)
+                foreach (var device in devices)
                 {
-                    device = d;
+                    var data = await device.ReadAsync();
+                    if (data != null)
                     {
-                        var data = await device.ReadAsync();
-                        if (data != null)
-                        {
-                            // The callback is awaited per board, so a slow callback delays reading
-                            // every board after it.
-                            await _options.ReadCallback.Invoke(device, data);
-                        }
+                        // The callback is awaited per board, so a slow callback delays reading
+                        // every board after it.
+                        await _options.ReadCallback.Invoke(device, data);
                     }
                 }
             }
             else if (OnRead != null)
             {
                 var devices = _devices.Values.ToList();
-                foreach (var d in devices)
+                foreach (var device in devices)
                 {
-                    device = d;
+                    var data = await device.ReadAsync();
+                    if (data != null)
                     {
-                        var data = await device.ReadAsync();
-                        if (data != null)
-                        {
-                            OnRead?.Invoke(device, data);
-                        }
+                        OnRead?.Invoke(device, data);
                     }
                 }
             }
@@ -170,8 +162,6 @@ public class USBDevicesServer
     /// </summary>
     private async Task _CheckDevicesAsync()
     {
-        List<string> devicesPaths;
-        USBDevice device = null;
         List<USBDevice> connected = new();
         List<USBDevice> disconnected = new();
 
@@ -186,7 +176,7 @@ public class USBDevicesServer
             disconnected.Clear();
             // The known keys are copied before enumerating, so boards added in this pass are not
             // tested for removal.
-            devicesPaths = _devices.Keys.ToList();
+            var devicesPaths = _devices.Keys.ToList();
 
             var devices = HidUtils.GetDevices(5840, 3342);
             foreach (var d in devices)
@@ -195,7 +185,7 @@ public class USBDevicesServer
                 // it holds.
                 if (!_devices.ContainsKey(d.Path))
                 {
-                    device = new USBDevice(d);
+                    var device = new USBDevice(d);
                     _devices.TryAdd(d.Path, device);
                     connected.Add(device);
                 }
@@ -220,17 +210,15 @@ public class USBDevicesServer
             {
                 if (_options.DeviceConnectedCallback != null)
                 {
-                    foreach (var d in connected)
+                    foreach (var device in connected)
                     {
-                        device = d;
                         await _options.DeviceConnectedCallback.Invoke(device);
                     }
                 }
                 else if (OnDeviceConnected != null)
                 {
-                    foreach (var d in connected)
+                    foreach (var device in connected)
                     {
-                        device = d;
                         OnDeviceConnected?.Invoke(device);
                     }
                 }
@@ -240,17 +228,15 @@ public class USBDevicesServer
             {
                 if (_options.DeviceDisconnectedCallback != null)
                 {
-                    foreach (var d in disconnected)
+                    foreach (var device in disconnected)
                     {
-                        device = d;
                         await _options.DeviceDisconnectedCallback.Invoke(device);
                     }
                 }
                 else if (OnDeviceDisconnected != null)
                 {
-                    foreach (var d in disconnected)
+                    foreach (var device in disconnected)
                     {
-                        device = d;
                         OnDeviceDisconnected?.Invoke(device);
                     }
                 }
