@@ -25,7 +25,7 @@ public static class ConsoleUtils
         // F13..F24 are mapped down by 12, so F13 becomes F1 and both forms give the same result.
         if ((keyInfo.Key is >= ConsoleKey.F1 and <= ConsoleKey.F12) && ((keyInfo.Modifiers & ConsoleModifiers.Shift) != 0))
             return keyInfo.Key;
-        if ((keyInfo.Key is >= ConsoleKey.F13 and <= ConsoleKey.F24))
+        if (keyInfo.Key is >= ConsoleKey.F13 and <= ConsoleKey.F24)
             return keyInfo.Key - 12;
 
         return null;
