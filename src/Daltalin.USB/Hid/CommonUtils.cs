@@ -9,15 +9,15 @@ internal static class CommonUtils
     // Linux获取字符串的方法，通过指针和缓冲区来获取字符串
     public static unsafe string GetLinuxString(IntPtr ptr, int* bufferPtr)
     {
-        int* ptrPtr = (int*)ptr;
+        int* charPtr = (int*)ptr;
         int* bufferPtrCpy = bufferPtr;
         int bufferPosition = 0;
-        if (ptrPtr != null)
+        if (charPtr != null)
         {
-            while (*ptrPtr != 0 && bufferPosition < 128)
+            while (*charPtr != 0 && bufferPosition < 128)
             {
-                *bufferPtrCpy = *ptrPtr;
-                ptrPtr++;
+                *bufferPtrCpy = *charPtr;
+                charPtr++;
                 bufferPosition++;
                 bufferPtrCpy++;
             }
@@ -25,12 +25,12 @@ internal static class CommonUtils
             // The bytes are decoded as UTF-16, which turns each 4-byte character into two chars.
             // Keeping every second char keeps the low half. For example, "AB" is 8 bytes, giving 4
             // chars, and the loop returns "AB".
-            var tmp = Encoding.Unicode.GetString((byte*)bufferPtr, bufferPosition * 4);
-            char[] buffer = new char[tmp.Length / 2];
+            var utf16 = Encoding.Unicode.GetString((byte*)bufferPtr, bufferPosition * 4);
+            char[] buffer = new char[utf16.Length / 2];
             var j = 0;
-            for (int i = 0; i < tmp.Length; i += 2)
+            for (int i = 0; i < utf16.Length; i += 2)
             {
-                buffer[j++] = tmp[i];
+                buffer[j++] = utf16[i];
             }
             return new string(buffer);
         }

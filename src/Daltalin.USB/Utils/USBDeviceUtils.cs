@@ -20,7 +20,7 @@ internal static class USBDeviceUtils
     /// no timeout. Every model with outputs except 1 and 2 has a timeout, which makes the server
     /// ping it.
     /// </summary>
-    private static DeviceCapabilities[] _outputsAndInputsByModel = new[]
+    private static DeviceCapabilities[] _capabilitiesByModel = new[]
     {
         new DeviceCapabilities
         {
@@ -177,9 +177,9 @@ internal static class USBDeviceUtils
     {
         // The model must be a decimal number between 1 and the table length. For example, "0",
         // "26", "" or "abc" give null rather than throwing.
-        if (int.TryParse(model, out var index) && index > 0 && index <= _outputsAndInputsByModel.Length)
+        if (int.TryParse(model, out var index) && index > 0 && index <= _capabilitiesByModel.Length)
         {
-            return _outputsAndInputsByModel[index - 1];
+            return _capabilitiesByModel[index - 1];
         }
         return null;
     }
